@@ -1,0 +1,129 @@
+using System.Collections.Generic;
+using System.Threading;
+
+namespace com.dorbeza.meposconnect
+{
+    /// <summary>
+    /// The queues and flags are static, so every instance shares one queue and one timer. Receipt
+    /// and callback queues must stay in step: every enqueue and dequeue happens in pairs.
+    /// </summary>
+    public class PrinterQueue {
+
+        private static Queue<MePOSReceipt> QUEUE = new Queue<MePOSReceipt>();
+
+        private static Queue<MePOSPrinterCallback> CALLBACK_QUEUE = new Queue<MePOSPrinterCallback>();
+
+        private const int DELAY_PERIOD = 200;
+
+        private MePOSPrinterController mePOSPrinterController;
+
+        public static bool IS_PRINTING = false;
+
+        private static Timer EXECUTOR_SERVICE;
+
+        private static int numberOfRetries = 0;
+
+        private static int MAX_NUM_RETRIES = 30;
+
+
+        public PrinterQueue(MePOSPrinterController controller) {
+            mePOSPrinterController = controller;
+        }
+
+        public int addToQueue(MePOSReceipt receipt)
+        {
+            return addToQueue(receipt, null);
+        }
+
+        public int addToQueue(MePOSReceipt receipt, MePOSPrinterCallback callback)
+        {
+
+            int retValue = 1;
+
+            try {
+                QUEUE.Enqueue(receipt);
+                // A stub stands in for a null callback, so the pairs still line up and the
+                // callback is never null.
+                CALLBACK_QUEUE.Enqueue(callback == null ? new StubPrinterCallback() : callback);
+                if (EXECUTOR_SERVICE == null) {
+                    // Created only when none is running; it first fires at once and then every 200
+                    // ms.
+                    EXECUTOR_SERVICE = new Timer(new TimerCallback(TimerCallback), null, 0, DELAY_PERIOD);
+                }
+                System.Console.Out.WriteLine("Adding a new receipt...");
+                retValue = 0;
+
+            } catch(System.Exception e)
+            {
+                System.Console.Error.WriteLine(e);
+                retValue = 1;
+            }
+          
+            return retValue;
+        }
+
+        public void TimerCallback(object state)
+        {
+            try
+            {
+
+                // The queues are not locked. Adding from another thread while the timer runs can
+                // race.
+                if (QUEUE.Count > 0 && !IS_PRINTING && !mePOSPrinterController.isPrinterBusy())
+                {
+                    // Print if possible
+                    MePOSReceipt receipt = QUEUE.Dequeue();
+                    MePOSPrinterCallback callback = CALLBACK_QUEUE.Dequeue();
+                    mePOSPrinterController.print(receipt, callback);
+                    System.Console.Out.WriteLine("Printer sent. Remaining receipts: " + QUEUE.Count);
+                    numberOfRetries = 0;
+
+                }
+                else
+                {
+                    // Printing has been tried for some time. Notify app.
+                    numberOfRetries++;
+                    // After more than 30 failed ticks, the head receipt is dropped and reported.
+                    if (numberOfRetries > MAX_NUM_RETRIES)
+                    {
+                        sendPrinterError();
+                    }           
+                }
+        
+
+            }
+            catch (System.Exception e1) {
+                System.Console.Error.WriteLine(e1);
+                sendPrinterError();
+            }
+            
+            if (QUEUE.Count > 0) {
+                System.Console.Out.WriteLine("Rescheduling printing of remaining receipts: " + QUEUE.Count);
+                // After the first tick the period becomes one-shot 2 s, so each tick re-arms the
+                // timer. Retries are therefore spaced 2 s apart, about 62 s before giving up.
+                EXECUTOR_SERVICE.Change(2000, -1);
+
+            } else {
+                // Clearing the field lets the next addToQueue start a new timer. The old timer is
+                // left, not disposed.
+                EXECUTOR_SERVICE = null;
+            }
+        }
+
+        /// <summary>
+        /// Drops the head receipt and its callback, then reports the error to that callback.
+        /// </summary>
+        private void sendPrinterError()
+        {
+            numberOfRetries = 0;
+
+            if (QUEUE.Count > 0)
+            {
+
+                QUEUE.Dequeue();
+                this.mePOSPrinterController.notifyPrinterError(CALLBACK_QUEUE.Dequeue(), new MePOSException("Printer is not responding."));
+            }
+        }
+
+    }
+}
