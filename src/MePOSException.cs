@@ -1,0 +1,11 @@
+using System;
+
+namespace com.dorbeza.meposconnect
+{
+    public class MePOSException : Exception
+    {
+        public MePOSException(string message) : base(message)
+        {
+        }
+    }
+}

@@ -1,0 +1,7 @@
+namespace com.dorbeza.meposconnect.byteLumpFramework
+{
+    public interface BLConsumer
+    {
+        void blProcessingPerformed(BLProductionEvent e);
+    }
+}
