@@ -1,8 +1,9 @@
-// Stand-in for the POS hub device: starts the Hub (see Hub.cs) until Ctrl+C.
+// Stand-in for the POS hub device: starts the Hub (see Hub.cs) until Ctrl+C or SIGTERM.
 //   mono MePOSHub.exe [--not-ready] [--jobs FILE]
 // --not-ready sets its printer not ready; --jobs appends each print job's bytes to FILE.
 using System;
-using System.Threading;
+using Mono.Unix;
+using Mono.Unix.Native;
 
 namespace com.dorbeza.meposconnect.hub
 {
@@ -21,11 +22,10 @@ namespace com.dorbeza.meposconnect.hub
                     Environment.Exit(2);
                 }
             }
-            ManualResetEvent stop = new ManualResetEvent(false);
-            Console.CancelKeyPress += (sender, e) => { e.Cancel = true; stop.Set(); };
+            UnixSignal[] stop = { new UnixSignal(Signum.SIGINT), new UnixSignal(Signum.SIGTERM) };
             hub.Start();
             Console.WriteLine("hub: printer " + (hub.PrinterReady ? "ready" : "not ready") + "; Ctrl+C stops");
-            stop.WaitOne();
+            UnixSignal.WaitAny(stop);
             hub.Dispose();
         }
     }
