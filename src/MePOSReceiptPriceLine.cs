@@ -4,7 +4,7 @@ namespace com.dorbeza.meposconnect
     // Receipt line: This line is used for print text.
     // Sometimes it is necessary to print two texts in a single line, one aligned to the left
     // and the other aligned to the right of the text line.
-    internal class MePOSReceiptPriceLine : MePOSReceiptLine {
+    public class MePOSReceiptPriceLine : MePOSReceiptLine {
 
         public MePOSReceiptPriceLine() {
             this.lineType = MePOSReceiptLineType.PRICE;

@@ -156,13 +156,14 @@ namespace com.dorbeza.meposconnect.message
         }
 
         /// <summary>
-        /// PRINT_ACKNOWLEDGED is not in this set, so it is returned only when it is the first
-        /// response.
+        /// PRINT_ACKNOWLEDGED, the hub's answer to printer data, counts as acknowledged, so
+        /// write(buffer, true) sends each chunk once.
         /// </summary>
         public bool isAcknowledged(MePOSMessageResponse response)
         {
             return response == MePOSMessageResponse.IGNORE 
                 || response == MePOSMessageResponse.WIFI_ACKNOWLEDGED
+                || response == MePOSMessageResponse.PRINT_ACKNOWLEDGED
                 || response == MePOSMessageResponse.IO_CHANGE_OK;
         }
     }
