@@ -9,7 +9,7 @@ namespace com.dorbeza.meposconnect {
     /// Sends status and colour light settings to the hub as link-layer frames over the given
     /// connection.
     /// </summary>
-    class MePOSLedController {
+    public class MePOSLedController {
 
         private AbstractConnectionManager mPort;
         private LinkEncoder linkEncoder;

@@ -18,7 +18,7 @@ namespace com.dorbeza.meposconnect
     }
 
     /// <summary>
-    /// Log lines go only to LogEvent subscribers; logToFile and write do nothing yet.
+    /// Log lines go only to LogEvent subscribers; write appends text to a file.
     /// </summary>
     public class MePOSLogger {
 
@@ -63,6 +63,7 @@ namespace com.dorbeza.meposconnect
         }
 
         public void write(string fileName, string data) {
+            System.IO.File.AppendAllText(fileName, data);
         }
     }
 }
