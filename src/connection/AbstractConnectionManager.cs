@@ -303,6 +303,7 @@ namespace com.dorbeza.meposconnect.connection
             // Callers block another 30 s here before true is returned.
             this.lockThread(30000);
 
+            new Task(() => callback.onConfigurationCompleted()).RunSynchronously();
             return true;
         }
 

@@ -113,13 +113,11 @@ namespace com.dorbeza.meposconnect.message
         }
 
         //---------------------------------
-        // Converts a string in a byte array
+        // Converts a string in a byte array of ASCII text, as the module reads it
         //---------------------------------
         private byte[] GetBytes(string str)
         {
-            byte[] bytes = new byte[str.Length * sizeof(char)];
-            Buffer.BlockCopy(str.ToCharArray(), 0, bytes, 0, bytes.Length);
-            return bytes;
+            return Encoding.ASCII.GetBytes(str);
         }
     }
 }
