@@ -46,9 +46,9 @@ namespace com.dorbeza.meposconnect
                 // callback is never null.
                 CALLBACK_QUEUE.Enqueue(callback == null ? new StubPrinterCallback() : callback);
                 if (EXECUTOR_SERVICE == null) {
-                    // Created only when none is running; it first fires at once and then every 200
-                    // ms.
-                    EXECUTOR_SERVICE = new Timer(new TimerCallback(TimerCallback), null, 0, DELAY_PERIOD);
+                    // Created only when none is running; it fires once at once, and each tick
+                    // re-arms it, so a slow tick never overlaps the next on the shared connection.
+                    EXECUTOR_SERVICE = new Timer(new TimerCallback(TimerCallback), null, 0, Timeout.Infinite);
                 }
                 System.Console.Out.WriteLine("Adding a new receipt...");
                 retValue = 0;
