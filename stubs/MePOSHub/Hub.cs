@@ -112,6 +112,7 @@ namespace com.dorbeza.meposconnect.hub
         private void serve(Stream stream)
         {
             List<byte> received = new List<byte>();
+            LinkDecoder16 decoder = new LinkDecoder16();
             byte[] buffer = new byte[4096];
             try
             {
@@ -124,7 +125,7 @@ namespace com.dorbeza.meposconnect.hub
                         && (end = received.IndexOf(LinkEncoder.FLAG, start + 1)) > 0)
                     {
                         byte[] frame = received.GetRange(start, end - start + 1).ToArray();
-                        ByteLump[] payloads = new LinkDecoder16().processByteLump(new ByteLump(frame), 0);
+                        ByteLump[] payloads = decoder.processByteLump(new ByteLump(frame), 0);
                         // A frame that does not decode leaves its end flag as the next start.
                         received.RemoveRange(0, payloads.Length > 0 ? end + 1 : end);
                         foreach (ByteLump payload in payloads)
