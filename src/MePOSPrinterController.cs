@@ -39,26 +39,32 @@ namespace com.dorbeza.meposconnect {
             // Notify printer started
             notifyPrinterStarted(callback);
 
-            // Compose the message to be sent with the formatted receipt
-            ReceiptComposer composer = new ReceiptComposer();
-            List<byte[]> messages = composer.compose(receipt);
+            try {
+                // Compose the message to be sent with the formatted receipt
+                ReceiptComposer composer = new ReceiptComposer();
+                List<byte[]> messages = composer.compose(receipt);
 
-            // Split the printedMessage in chunks of data if using TCP
-            if (mPort.getType() == MePOSConnectionType.WIFI) {
-                // Over WiFi, composed messages are merged into packets of at most 1024 bytes.
-                messages = wrapContent(messages, PACKET_SIZE_TCP);
+                // Split the printedMessage in chunks of data if using TCP
+                if (mPort.getType() == MePOSConnectionType.WIFI) {
+                    // Over WiFi, composed messages are merged into packets of at most 1024 bytes.
+                    messages = wrapContent(messages, PACKET_SIZE_TCP);
+                }
+
+                // Tags restart at 1 for each job.
+                resetTagNumber();
+
+                // Send all the chunks of data
+                foreach (byte[] message in messages) {
+                    sendToPrinterBuffer(message, (byte) 2);
+                }
+
+                // Wait until it's printed
+                sendMessageFinished();
+            } catch {
+                // A job that fails here must not leave the printer reported busy.
+                PrinterQueue.IS_PRINTING = false;
+                throw;
             }
-
-            // Tags restart at 1 for each job.
-            resetTagNumber();
-
-            // Send all the chunks of data
-            foreach (byte[] message in messages) {
-                sendToPrinterBuffer(message, (byte) 2);
-            }
-
-            // Wait until it's printed
-            sendMessageFinished();
             // RunSynchronously runs this on the calling thread, so the flag is cleared and the
             // completion callback fires before print returns, right after the end marker is
             // written.
@@ -188,12 +194,11 @@ namespace com.dorbeza.meposconnect {
         }
 
         /// <summary>
-        /// A chunk of two bytes or more is sent at once and the buffer is replaced. A chunk of one
-        /// byte stays buffered and is sent together with the next call.
+        /// Any non-empty chunk is sent at once and the buffer is replaced.
         /// </summary>
         private void sendToPrinterBuffer(byte[] b, byte channel) {
             printBuffer.Write(b, 0, b.Length);
-            if (printBuffer.Position > 1) {
+            if (printBuffer.Position > 0) {
                 addTask(channel);
                 printBuffer = new System.IO.MemoryStream(5000);
             }

@@ -5,7 +5,8 @@ namespace com.dorbeza.meposconnect
 {
     /// <summary>
     /// The queues and flags are static, so every instance shares one queue and one timer. Receipt
-    /// and callback queues must stay in step: every enqueue and dequeue happens in pairs.
+    /// and callback queues must stay in step: every enqueue and dequeue happens in pairs, under a
+    /// lock on QUEUE.
     /// </summary>
     public class PrinterQueue {
 
@@ -41,14 +42,16 @@ namespace com.dorbeza.meposconnect
             int retValue = 1;
 
             try {
-                QUEUE.Enqueue(receipt);
-                // A stub stands in for a null callback, so the pairs still line up and the
-                // callback is never null.
-                CALLBACK_QUEUE.Enqueue(callback == null ? new StubPrinterCallback() : callback);
-                if (EXECUTOR_SERVICE == null) {
-                    // Created only when none is running; it fires once at once, and each tick
-                    // re-arms it, so a slow tick never overlaps the next on the shared connection.
-                    EXECUTOR_SERVICE = new Timer(new TimerCallback(TimerCallback), null, 0, Timeout.Infinite);
+                lock (QUEUE) {
+                    QUEUE.Enqueue(receipt);
+                    // A stub stands in for a null callback, so the pairs still line up and the
+                    // callback is never null.
+                    CALLBACK_QUEUE.Enqueue(callback == null ? new StubPrinterCallback() : callback);
+                    if (EXECUTOR_SERVICE == null) {
+                        // Created only when none is running; it fires once at once, and each tick
+                        // re-arms it, so a slow tick never overlaps the next on the shared connection.
+                        EXECUTOR_SERVICE = new Timer(new TimerCallback(TimerCallback), null, 0, Timeout.Infinite);
+                    }
                 }
                 System.Console.Out.WriteLine("Adding a new receipt...");
                 retValue = 0;
@@ -67,14 +70,24 @@ namespace com.dorbeza.meposconnect
             try
             {
 
-                // The queues are not locked. Adding from another thread while the timer runs can
-                // race.
+                // Only this tick takes receipts out, so the head stays the same until it does.
                 if (QUEUE.Count > 0 && !IS_PRINTING && !mePOSPrinterController.isPrinterBusy())
                 {
-                    // Print if possible
-                    MePOSReceipt receipt = QUEUE.Dequeue();
-                    MePOSPrinterCallback callback = CALLBACK_QUEUE.Dequeue();
+                    // Print if possible. The pair leaves the queues once printed, so a print that
+                    // throws is reported below against its own receipt.
+                    MePOSReceipt receipt;
+                    MePOSPrinterCallback callback;
+                    lock (QUEUE)
+                    {
+                        receipt = QUEUE.Peek();
+                        callback = CALLBACK_QUEUE.Peek();
+                    }
                     mePOSPrinterController.print(receipt, callback);
+                    lock (QUEUE)
+                    {
+                        QUEUE.Dequeue();
+                        CALLBACK_QUEUE.Dequeue();
+                    }
                     System.Console.Out.WriteLine("Printer sent. Remaining receipts: " + QUEUE.Count);
                     numberOfRetries = 0;
 
@@ -97,16 +110,19 @@ namespace com.dorbeza.meposconnect
                 sendPrinterError();
             }
             
-            if (QUEUE.Count > 0) {
-                System.Console.Out.WriteLine("Rescheduling printing of remaining receipts: " + QUEUE.Count);
-                // After the first tick the period becomes one-shot 2 s, so each tick re-arms the
-                // timer. Retries are therefore spaced 2 s apart, about 62 s before giving up.
-                EXECUTOR_SERVICE.Change(2000, -1);
+            lock (QUEUE) {
+                if (QUEUE.Count > 0) {
+                    System.Console.Out.WriteLine("Rescheduling printing of remaining receipts: " + QUEUE.Count);
+                    // After the first tick the period becomes one-shot 2 s, so each tick re-arms the
+                    // timer. Retries are therefore spaced 2 s apart, about 62 s before giving up.
+                    EXECUTOR_SERVICE.Change(2000, -1);
 
-            } else {
-                // Clearing the field lets the next addToQueue start a new timer. The old timer is
-                // left, not disposed.
-                EXECUTOR_SERVICE = null;
+                } else {
+                    // Clearing the field lets the next addToQueue start a new timer. The old timer is
+                    // disposed, so it never fires again.
+                    EXECUTOR_SERVICE.Dispose();
+                    EXECUTOR_SERVICE = null;
+                }
             }
         }
 
@@ -117,11 +133,14 @@ namespace com.dorbeza.meposconnect
         {
             numberOfRetries = 0;
 
-            if (QUEUE.Count > 0)
+            lock (QUEUE)
             {
+                if (QUEUE.Count > 0)
+                {
 
-                QUEUE.Dequeue();
-                this.mePOSPrinterController.notifyPrinterError(CALLBACK_QUEUE.Dequeue(), new MePOSException("Printer is not responding."));
+                    QUEUE.Dequeue();
+                    this.mePOSPrinterController.notifyPrinterError(CALLBACK_QUEUE.Dequeue(), new MePOSException("Printer is not responding."));
+                }
             }
         }
 

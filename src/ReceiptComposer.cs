@@ -235,6 +235,7 @@ namespace com.dorbeza.meposconnect
             Bitmap preferredBitmap = new Bitmap(imageToPrint, new Size(newWidth, newHeight));
 
             int[][] pixels = getPixelsSlow(preferredBitmap);
+            preferredBitmap.Dispose();
 
             printImage(pixels);
         }

@@ -89,6 +89,25 @@ public class PrintingTests
     }
 
     [Fact]
+    public void QueueReportsAReceiptThatFailsAndPrintsTheNext()
+    {
+        PrinterQueue queue = new PrinterQueue(new MePOSPrinterController(fixture.Wifi()));
+        MePOSReceipt tooLong = new MePOSReceipt();
+        // A line longer than a 1024-byte Wi-Fi packet cannot be packed, so its print throws.
+        tooLong.addLine(new MePOSReceiptTextLine(new string('x', 1100), 0, 0, 0));
+        RecordingCallback failed = new RecordingCallback(), next = new RecordingCallback();
+        int jobs = hub.Jobs.Count;
+
+        queue.addToQueue(tooLong, failed);
+        queue.addToQueue(Receipt("next"), next);
+
+        HubFixture.WaitFor(() => next.Notices.Count == 2, 20);
+        Assert.Equal(new[] { "started WIFI", "error Printer is not responding." }, failed.Notices);
+        Assert.Equal(new[] { "started WIFI", "completed WIFI" }, next.Notices);
+        Assert.Equal(new[] { Composed(Receipt("next")) }, hub.Jobs.Skip(jobs));
+    }
+
+    [Fact]
     public void QueueDropsHeadReceiptWhenPrinterStaysBusy()
     {
         PrinterQueue queue = new PrinterQueue(new MePOSPrinterController(fixture.Wifi()));
