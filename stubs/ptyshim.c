@@ -2,10 +2,7 @@
  * Stand-in part for the hub device: an LD_PRELOAD shim for the hub stand-in's USB side.
  * Mono's SerialPort sets DTR/RTS when it opens a port, which a pseudo-terminal refuses with
  * ENOTTY. On a pty this shim lets the modem-control ioctls (TIOCMGET/TIOCMSET/TIOCMBIS/
- * TIOCMBIC) succeed. A write to a pty stays in the kernel until the other end's reader picks
- * it up, where a device's serial driver has already sent it when the write returns, so on a pty
- * tcflush(TCOFLUSH) (SerialPort.DiscardOutBuffer) leaves it be instead of dropping the last
- * message written. Every other call goes through unchanged.
+ * TIOCMBIC) succeed; every other call goes through unchanged.
  * Build: gcc -shared -fPIC -o libptyshim.so ptyshim.c -ldl
  */
 #define _GNU_SOURCE
@@ -15,7 +12,6 @@
 #include <sys/ioctl.h>
 #include <sys/stat.h>
 #include <sys/sysmacros.h>
-#include <termios.h>
 
 static int is_pty(int fd)
 {
@@ -47,15 +43,4 @@ int ioctl(int fd, unsigned long request, ...)
         return 0;
     }
     return result;
-}
-
-int tcflush(int fd, int queue_selector)
-{
-    static int (*real_tcflush)(int, int);
-
-    if (!real_tcflush)
-        real_tcflush = (int (*)(int, int))dlsym(RTLD_NEXT, "tcflush");
-    if (queue_selector == TCOFLUSH && is_pty(fd))
-        return 0;
-    return real_tcflush(fd, queue_selector);
 }

@@ -574,6 +574,8 @@ namespace com.dorbeza.meposconnect.connection
                         catch (Exception e)
                         {
                             Console.Error.WriteLine(e);
+                            // A failed read counts against the same timeout.
+                            retry = DateTime.Now.Ticks / TimeSpan.TicksPerMillisecond - t1 <= defaultMaxTimeout;
                             continue;
                         }
                     }

@@ -111,6 +111,10 @@ namespace com.dorbeza.meposconnect.connection
             {
                 Console.WriteLine("Unable to open port - " + mListeningPorts[0] + " " + e.Message);
             }
+            catch (UnauthorizedAccessException e)
+            {
+                Console.WriteLine("Unable to open port - " + mListeningPorts[0] + " " + e.Message);
+            }
 
             if (!mPort.IsOpen)
             {
@@ -128,7 +132,7 @@ namespace com.dorbeza.meposconnect.connection
         /// <summary>
         /// Walks HKLM\SYSTEM\CurrentControlSet\Enum for device keys matching "VID_x", any one
         /// character, then "PID_y", ignoring case. It collects each instance's "Device Parameters"
-        /// PortName.
+        /// PortName; an instance without one is skipped.
         /// </summary>
         private List<String> ComPortNames(String VID, String PID)
         {
@@ -149,7 +153,8 @@ namespace com.dorbeza.meposconnect.connection
                         foreach (String _s3 in _rk2.GetSubKeyNames())
                         {
                             RegistryKey _rk3 = _rk2.OpenSubKey(_s3).OpenSubKey("Device Parameters");
-                            _comList.Add((String)_rk3.GetValue("PortName"));
+                            if (_rk3 != null && _rk3.GetValue("PortName") != null)
+                                _comList.Add((String)_rk3.GetValue("PortName"));
                         }
                     }
                 }

@@ -38,14 +38,10 @@ namespace com.dorbeza.meposconnect.connection
             try
             {
                 // Goes through a 1024-byte staging buffer, so a longer dest makes Read throw. Any
-                // exception, a read timeout included, is reported as 0 bytes.
+                // exception, a read timeout included, is reported as 0 bytes. Bytes still pending
+                // after this read stay for the next one.
                 numBytesRead = mPort.Read(mReadBuffer, 0, dest.Length);
                 System.Array.Copy(mReadBuffer, 0, dest, 0, numBytesRead);
-
-                // Bytes still pending after this read are dropped, so one call returns at most one
-                // chunk.
-                mPort.DiscardInBuffer();
-                mPort.DiscardOutBuffer();
             }
             catch (Exception)
             {
@@ -61,10 +57,9 @@ namespace com.dorbeza.meposconnect.connection
 
         public int write(byte[] src, int timeoutMillis)
         {
-            // Pending input is dropped before sending so the next read starts after this write. A
-            // src over 1024 bytes throws from Array.Copy.
+            // Pending input is dropped before sending so the next read starts after this write;
+            // earlier output still on its way is kept. A src over 1024 bytes throws from Array.Copy.
             mPort.DiscardInBuffer();
-            mPort.DiscardOutBuffer();
 
             Array.Copy(src, 0, mWriteBuffer, 0, src.Length);
             mPort.Write(mWriteBuffer, 0, src.Length);

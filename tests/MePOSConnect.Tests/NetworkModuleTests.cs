@@ -60,6 +60,25 @@ public class NetworkModuleTests
         }
     }
 
+    private class FailingReads : RecordingConnection
+    {
+        public FailingReads() : base(MePOSConnectionType.USB) { }
+
+        protected override int readFromMePOSRaw(byte[] output)
+        {
+            throw new System.IO.IOException("link dropped");
+        }
+    }
+
+    [Fact]
+    public void ReplyWaitEndsAtItsTimeoutWhenEveryReadFails()
+    {
+        System.Threading.Tasks.Task<byte[]> wait = System.Threading.Tasks.Task.Run(
+            () => new FailingReads().writeAndResponseRaw(new byte[] { 1 }, 0x4E, 500));
+
+        Assert.True(wait.Wait(10000));
+    }
+
     [Fact]
     public void AssignedIPIsAskedOnlyInClientModes()
     {
