@@ -35,6 +35,13 @@ public class LedConnectionLoggerTests
 
             // Positions 3 and 5 take colours 2 and 1; the others keep theirs.
             HubFixture.WaitFor(() => hub.DiagnosticLeds == 0xFFFFF7BF);
+
+            // Back-to-back writes all arrive: each of the 16 positions is set to colour 1.
+            for (int position = 0; position < 16; position++)
+            {
+                leds.setDiagnosticLed(position, 1);
+            }
+            HubFixture.WaitFor(() => hub.DiagnosticLeds == 0x55555555);
         }
         finally
         {
