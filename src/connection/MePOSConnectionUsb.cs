@@ -132,7 +132,7 @@ namespace com.dorbeza.meposconnect.connection
         /// <summary>
         /// Walks HKLM\SYSTEM\CurrentControlSet\Enum for device keys matching "VID_x", any one
         /// character, then "PID_y", ignoring case. It collects each instance's "Device Parameters"
-        /// PortName; an instance without one is skipped.
+        /// PortName; an instance without one is skipped, and no Enum key at all gives none.
         /// </summary>
         private List<String> ComPortNames(String VID, String PID)
         {
@@ -142,6 +142,8 @@ namespace com.dorbeza.meposconnect.connection
             List<String> _comList = new List<string>();
             RegistryKey _rkLM = Registry.LocalMachine;
             RegistryKey _rkEnum = _rkLM.OpenSubKey(@"SYSTEM\CurrentControlSet\Enum");
+            if (_rkEnum == null)
+                return _comList;
             foreach (String _s1 in _rkEnum.GetSubKeyNames())
             {
                 RegistryKey _rk1 = _rkEnum.OpenSubKey(_s1);
