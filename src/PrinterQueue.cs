@@ -14,8 +14,6 @@ namespace com.dorbeza.meposconnect
 
         private static Queue<MePOSPrinterCallback> CALLBACK_QUEUE = new Queue<MePOSPrinterCallback>();
 
-        private const int DELAY_PERIOD = 200;
-
         private MePOSPrinterController mePOSPrinterController;
 
         public static bool IS_PRINTING = false;

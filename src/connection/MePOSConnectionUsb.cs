@@ -107,11 +107,7 @@ namespace com.dorbeza.meposconnect.connection
                     }
                 }
             }
-            catch (System.IO.IOException e)
-            {
-                Console.WriteLine("Unable to open port - " + mListeningPorts[0] + " " + e.Message);
-            }
-            catch (UnauthorizedAccessException e)
+            catch (Exception e) when (e is System.IO.IOException || e is UnauthorizedAccessException)
             {
                 Console.WriteLine("Unable to open port - " + mListeningPorts[0] + " " + e.Message);
             }
