@@ -32,9 +32,9 @@ namespace com.dorbeza.meposconnect {
         public int setDiagnosticLed(int position, int color) {
 
             SetIOStateMessage message = new SetIOStateMessage();
-            message.setDestChannel(11);
-            message.setDestNode(1);
-            message.setSourceNode(1);
+            message.setDestChannel(MessageBuilder.CHANNEL_IO_BUTTONS_LEDS);
+            message.setDestNode(MessageBuilder.NODE_MEPOS_BRAIN_UNIT);
+            message.setSourceNode(MessageBuilder.NODE_MEPOS_BRAIN_UNIT);
             message.setTag(0);
             message.setDiagnosticLEDBitField(position, color);
             ByteLump[] payload = linkEncoder.processByteLump(message, 0);
@@ -102,8 +102,8 @@ namespace com.dorbeza.meposconnect {
             }
 
             // Unlike setDiagnosticLed, no source node is set here.
-            message.setDestChannel(11);
-            message.setDestNode(1);
+            message.setDestChannel(MessageBuilder.CHANNEL_IO_BUTTONS_LEDS);
+            message.setDestNode(MessageBuilder.NODE_MEPOS_BRAIN_UNIT);
             message.setTag(0);
             ByteLump[] payload = linkEncoder.processByteLump(message, 0);
             mPort.write(payload[0].payload, false);

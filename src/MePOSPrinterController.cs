@@ -55,7 +55,7 @@ namespace com.dorbeza.meposconnect {
 
                 // Send all the chunks of data
                 foreach (byte[] message in messages) {
-                    sendToPrinterBuffer(message, (byte) 2);
+                    sendToPrinterBuffer(message, MessageBuilder.CHANNEL_UART1_PRINTER);
                 }
 
                 // Wait until it's printed
@@ -98,7 +98,7 @@ namespace com.dorbeza.meposconnect {
             resetTagNumber();
 
             // Send all the chunks of data
-            sendToPrinterBuffer(System.Text.Encoding.UTF8.GetBytes(rawData), (byte) 2);
+            sendToPrinterBuffer(System.Text.Encoding.UTF8.GetBytes(rawData), MessageBuilder.CHANNEL_UART1_PRINTER);
 
             // Wait until it's printed
             sendMessageFinished();
@@ -111,7 +111,7 @@ namespace com.dorbeza.meposconnect {
         /// </summary>
         public int sendRAW(string rawData)
         {
-            sendToPrinterBuffer(Encoding.UTF8.GetBytes(rawData), (byte)4);
+            sendToPrinterBuffer(Encoding.UTF8.GetBytes(rawData), MessageBuilder.CHANNEL_SPI_UART_A_DE9);
             return 0;
         }
 
@@ -129,7 +129,8 @@ namespace com.dorbeza.meposconnect {
             }
 
             byte[] requestPrinterStatus = new MessageBuilder(new SwitchDataMessage(new byte[] {})).
-                    withDestinyChannel(2).withDestinynode(1).withType(97).
+                    withDestinyChannel(MessageBuilder.CHANNEL_UART1_PRINTER).withDestinynode(MessageBuilder.NODE_MEPOS_BRAIN_UNIT)
+                    .withType(MessageBuilder.GET_PORT_CONTROL_STATE_COMMAND).
                     withTagNumber(0).build();
 
             try {
@@ -172,7 +173,7 @@ namespace com.dorbeza.meposconnect {
 
         // Print the printer configuration page
         public void printConfigPage() {
-            sendToPrinterBuffer(new byte[] { (byte)0x1F, (byte)0x74 }, (byte) 2);
+            sendToPrinterBuffer(new byte[] { 0x1F, 0x74 }, MessageBuilder.CHANNEL_UART1_PRINTER);
             sendMessageFinished();
         }
 
@@ -207,7 +208,7 @@ namespace com.dorbeza.meposconnect {
         private void addTask(byte channel) {
             byte[] printMessage = new MessageBuilder(new SwitchDataMessage(copyBuffer(printBuffer)))
                 .withDestinyChannel(channel).
-                withDestinynode(1).
+                withDestinynode(MessageBuilder.NODE_MEPOS_BRAIN_UNIT).
                 withTagNumber(getNextSequenceNumber()). //use unique tags
                 build();
             mPort.write(printMessage, true);
@@ -245,7 +246,8 @@ namespace com.dorbeza.meposconnect {
         /// </summary>
         private void sendMessageFinished() {
             byte[] printMessage = new MessageBuilder(new SwitchDataMessage( new byte[] {}))
-                    .withDestinyChannel(2).withDestinynode(1).withTagNumber(0).build();
+                    .withDestinyChannel(MessageBuilder.CHANNEL_UART1_PRINTER)
+                    .withDestinynode(MessageBuilder.NODE_MEPOS_BRAIN_UNIT).withTagNumber(0).build();
             System.Console.WriteLine("Message finished built: " + printMessage);
             mPort.write(printMessage, false);
             System.Console.WriteLine("message finished: sent to queue once");

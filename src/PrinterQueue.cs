@@ -113,7 +113,7 @@ namespace com.dorbeza.meposconnect
                     System.Console.Out.WriteLine("Rescheduling printing of remaining receipts: " + QUEUE.Count);
                     // After the first tick the period becomes one-shot 2 s, so each tick re-arms the
                     // timer. Retries are therefore spaced 2 s apart, about 62 s before giving up.
-                    EXECUTOR_SERVICE.Change(2000, -1);
+                    EXECUTOR_SERVICE.Change(2000, Timeout.Infinite);
 
                 } else {
                     // Clearing the field lets the next addToQueue start a new timer. The old timer is

@@ -90,7 +90,7 @@ namespace com.dorbeza.meposconnect.connection
             {
                 ATCommand command = new ATCommandBuilder().buildGetIPAddress();
                 byte[] packageBytes = this.encodeATCommand(command);
-                ByteLump resultBL = new ByteLump(this.writeAndResponseRaw(packageBytes, 0x4E));
+                ByteLump resultBL = new ByteLump(this.writeAndResponseRaw(packageBytes, MessageBuilder.NOTIFICATION_RAW_DATA));
                 ByteLump[] resultGafaBLs = linkDecoder.processByteLump(resultBL, 0);
                 if (resultGafaBLs.Length > 0)
                 {
@@ -134,7 +134,7 @@ namespace com.dorbeza.meposconnect.connection
             this.resetWifiToCommandMode();
             ATCommand command = new ATCommandBuilder().buildGetMACAddress();
             byte[] packageBytes = this.encodeATCommand(command);
-            byte[] response = this.writeAndResponseRaw(packageBytes, 0x4E);
+            byte[] response = this.writeAndResponseRaw(packageBytes, MessageBuilder.NOTIFICATION_RAW_DATA);
             this.sendExitATCommand();
             this.resetWifiToNormalMode();
 
@@ -167,7 +167,7 @@ namespace com.dorbeza.meposconnect.connection
             this.resetWifiToCommandMode();
             ATCommand command = new ATCommandBuilder().buildGetSSID();
             byte[] packageBytes = this.encodeATCommand(command);
-            byte[] response = this.writeAndResponseRaw(packageBytes, 0x4E);
+            byte[] response = this.writeAndResponseRaw(packageBytes, MessageBuilder.NOTIFICATION_RAW_DATA);
             this.sendExitATCommand();
             this.resetWifiToNormalMode();
 
@@ -197,7 +197,7 @@ namespace com.dorbeza.meposconnect.connection
             this.resetWifiToCommandMode();
             ATCommand command = new ATCommandBuilder().buildGetRouterFirmware();
             byte[] packageBytes = this.encodeATCommand(command);
-            byte[] response = this.writeAndResponseRaw(packageBytes, 0x4E);
+            byte[] response = this.writeAndResponseRaw(packageBytes, MessageBuilder.NOTIFICATION_RAW_DATA);
             this.sendExitATCommand();
             this.resetWifiToNormalMode();
 
@@ -315,7 +315,7 @@ namespace com.dorbeza.meposconnect.connection
         {
             ATCommand command = new ATCommandBuilder().buildGetNetMode();
             byte[] packageBytes = this.encodeATCommand(command);
-            ByteLump resultBL = new ByteLump(this.writeAndResponseRaw(packageBytes, 0x4E));
+            ByteLump resultBL = new ByteLump(this.writeAndResponseRaw(packageBytes, MessageBuilder.NOTIFICATION_RAW_DATA));
             ByteLump[] resultGafaBLs = linkDecoder.processByteLump(resultBL, 0);
             if (resultGafaBLs.Length > 0)
             {
@@ -357,8 +357,9 @@ namespace com.dorbeza.meposconnect.connection
             command.setByteValue(5, 0);
 
             byte[] packageBytes = new MessageBuilder(command)
-                    .withSourceChannel(0).withSourceNode(3).withDestinyChannel(8)
-                    .withDestinynode(1).build();
+                    .withSourceChannel(0).withSourceNode(MessageBuilder.NODE_WIFI_MODULE)
+                    .withDestinyChannel(MessageBuilder.CHANNEL_DEVICE_ADMINISTRATIVE_FUNCTIONS)
+                    .withDestinynode(MessageBuilder.NODE_MEPOS_BRAIN_UNIT).build();
             this.write(packageBytes);
 
             this.lockThread(500);
@@ -372,8 +373,9 @@ namespace com.dorbeza.meposconnect.connection
             command.setByteValue(5, 0);
 
             byte[] packageBytes = new MessageBuilder(command)
-                    .withSourceChannel(0).withSourceNode(3).withDestinyChannel(8)
-                    .withDestinynode(1).build();
+                    .withSourceChannel(0).withSourceNode(MessageBuilder.NODE_WIFI_MODULE)
+                    .withDestinyChannel(MessageBuilder.CHANNEL_DEVICE_ADMINISTRATIVE_FUNCTIONS)
+                    .withDestinynode(MessageBuilder.NODE_MEPOS_BRAIN_UNIT).build();
             this.write(packageBytes);
         }
 
@@ -401,7 +403,7 @@ namespace com.dorbeza.meposconnect.connection
         private void sendExitATCommand()
         {
             ATCommand exitAT = new ATCommandBuilder().buildExitAT();
-            this.writeAndResponseRaw(this.encodeATCommand(exitAT), 0x4E);
+            this.writeAndResponseRaw(this.encodeATCommand(exitAT), MessageBuilder.NOTIFICATION_RAW_DATA);
         }
 
         /// <summary>
@@ -649,7 +651,7 @@ namespace com.dorbeza.meposconnect.connection
                         try
                         {
                             this.readFromMePOSRaw(response);
-                            this.matchIncomingWithType(response, 0x4E);
+                            this.matchIncomingWithType(response, MessageBuilder.NOTIFICATION_RAW_DATA);
                         }
                         catch (Exception)
                         {
@@ -753,9 +755,9 @@ namespace com.dorbeza.meposconnect.connection
             {
                 return new MessageBuilder(new SwitchDataMessage(command.byteBuild()))
                         .withSourceChannel(0)
-                        .withSourceNode(3)
-                        .withDestinyChannel(0x01)
-                        .withDestinynode(0x01)
+                        .withSourceNode(MessageBuilder.NODE_WIFI_MODULE)
+                        .withDestinyChannel(MessageBuilder.CHANNEL_USART0_WIFI)
+                        .withDestinynode(MessageBuilder.NODE_MEPOS_BRAIN_UNIT)
                         .withTagNumber(0x01)
                         .withLogger(mLogger).build();
             }

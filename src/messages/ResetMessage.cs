@@ -1,3 +1,5 @@
+using com.dorbeza.meposconnect.message;
+
 namespace com.dorbeza.meposconnect.messages
 {
     /// <summary>
@@ -6,9 +8,7 @@ namespace com.dorbeza.meposconnect.messages
     /// </summary>
     public class ResetMessage : GAFAMessage
     {
-        public const byte TYPE = 0x47;
-
-        public ResetMessage(int size) : base(TYPE, new byte[size])
+        public ResetMessage(int size) : base(MessageBuilder.RESET_COMMAND, new byte[size])
         {
         }
 

@@ -1,3 +1,5 @@
+using com.dorbeza.meposconnect.message;
+
 namespace com.dorbeza.meposconnect.messages
 {
     /// <summary>
@@ -8,14 +10,13 @@ namespace com.dorbeza.meposconnect.messages
     /// </summary>
     public class SetIOStateMessage : GAFAMessage
     {
-        public const byte TYPE = 0x49;
         public const int CONTENT_SIZE = 10;
         private const int POS_DIAGNOSTIC = HEADER_SIZE;
         private const int POS_DIAGNOSTIC_MASK = HEADER_SIZE + 4;
         private const int POS_COSMETIC = HEADER_SIZE + 6;
         private const int POS_COSMETIC_MASK = HEADER_SIZE + 8;
 
-        public SetIOStateMessage() : base(TYPE, new byte[CONTENT_SIZE])
+        public SetIOStateMessage() : base(MessageBuilder.GET_SET_REG_OR_IO_LEVEL, new byte[CONTENT_SIZE])
         {
         }
 

@@ -1,3 +1,5 @@
+using com.dorbeza.meposconnect.message;
+
 namespace com.dorbeza.meposconnect.messages
 {
     /// <summary>
@@ -5,9 +7,7 @@ namespace com.dorbeza.meposconnect.messages
     /// </summary>
     public class SwitchDataMessage : GAFAMessage
     {
-        public const byte TYPE = 0x4E;
-
-        public SwitchDataMessage(byte[] content) : base(TYPE, content)
+        public SwitchDataMessage(byte[] content) : base(MessageBuilder.NOTIFICATION_RAW_DATA, content)
         {
         }
     }
