@@ -371,18 +371,12 @@ namespace com.dorbeza.meposconnect
         /// </summary>
         private int ToArgb(Color color)
         {
-            byte[] value = new byte[4];
-            value[3] = color.A;
-            value[2] = color.R;
-            value[1] = color.G;
-            value[0] = color.B;
+            byte alpha = color.A;
+            int red = color.R;
+            int green = color.G;
+            int blue = color.B;
 
-            byte alpha = (byte)value[3];
-            int red = (int)value[2];
-            int green = (int)value[1];
-            int blue = (int)value[0];
-
-            return (int)((uint)(alpha << 24 | red << 16 | green << 8 | blue));
+            return alpha << 24 | red << 16 | green << 8 | blue;
         }
 
         /// <summary>
@@ -605,10 +599,10 @@ namespace com.dorbeza.meposconnect
         /// </summary>
         private byte[] iso8859Bytes(string message)
         {
-            var c1 = Encoding.GetEncoding("ISO-8859-1");
-            var c2 = Encoding.UTF8;
-            var bytes = c2.GetBytes(message);
-            return Encoding.Convert(c2, c1, bytes);
+            var latin1 = Encoding.GetEncoding("ISO-8859-1");
+            var utf8 = Encoding.UTF8;
+            var bytes = utf8.GetBytes(message);
+            return Encoding.Convert(utf8, latin1, bytes);
         }
 
     }

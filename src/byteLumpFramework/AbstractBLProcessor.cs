@@ -1,8 +1,3 @@
-using System;
-using System.Threading.Tasks;
-using Action = System.Action;
-using Task = System.Threading.Tasks.Task; // used on event callbacks
-
 namespace com.dorbeza.meposconnect.byteLumpFramework
 {
     /// <summary>

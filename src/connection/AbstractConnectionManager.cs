@@ -9,9 +9,6 @@ namespace com.dorbeza.meposconnect.connection
     using com.dorbeza.meposconnect.linklayer;
     using com.dorbeza.meposconnect.message;
     using com.dorbeza.meposconnect.messages;
-    using Action = System.Action;
-    using Convert = System.Convert;
-    using Task = System.Threading.Tasks.Task; // used on event callbacks
 
 
     /// <summary>

@@ -2,10 +2,6 @@ using System;
 using System.IO.Ports;
 using System.Reflection;
 using log4net;
-using System.Threading.Tasks;
-using Task = System.Threading.Tasks.Task;
-using Action = System.Action;
-using DateTime = System.DateTime;
 using com.dorbeza.meposconnect.linklayer;
 
 namespace com.dorbeza.meposconnect.connection
