@@ -129,8 +129,8 @@ namespace com.dorbeza.meposconnect {
             }
 
             byte[] requestPrinterStatus = new MessageBuilder(new SwitchDataMessage(new byte[] {})).
-                    withDestinyChannel(MessageBuilder.CHANNEL_UART1_PRINTER).withDestinynode(MessageBuilder.NODE_MEPOS_BRAIN_UNIT)
-                    .withType(MessageBuilder.GET_PORT_CONTROL_STATE_COMMAND).
+                    withDestinyChannel(MessageBuilder.CHANNEL_UART1_PRINTER).withDestinynode(MessageBuilder.NODE_MEPOS_BRAIN_UNIT).
+                    withType(MessageBuilder.GET_PORT_CONTROL_STATE_COMMAND).
                     withTagNumber(0).build();
 
             try {
